@@ -5,12 +5,30 @@ using Valrabex.Mobil.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Valrabex.Mobil.Controls.CustomWebView), typeof(Valrabex.Mobil.Controls.CustomWebViewRenderer))]
+
 namespace Valrabex.Mobil.Controls
 {
     public class CustomWebViewRenderer : WebViewRenderer
     {
         public CustomWebViewRenderer(Android.Content.Context context) : base(context)
         {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
+        {
+            base.OnElementChanged(e);
+            Control.AddJavascriptInterface(new JSBridge(this), "jsBridge");
+        }
+
+        class JSBridge : Java.Lang.Object
+        {
+            readonly CustomWebViewRenderer renderer;
+
+            public JSBridge(CustomWebViewRenderer renderer) => this.renderer = renderer;
+
+            [Android.Webkit.JavascriptInterface, Java.Interop.Export("invokeAction")]
+            public void InvokeAction(string data) => (renderer.Element as CustomWebView).InvokeAction(data);
         }
     }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Json;
 using System.Net.Http;
 using Android.OS;
-using Android.Provider;
 using Firebase.Iid;
 using Valrabex.Mobil.Droid;
 using Valrabex.Mobil.ViewModels;

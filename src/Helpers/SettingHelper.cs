@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.OS;
-using Android.Provider;
 using Xamarin.Auth;
 using Xamarin.Forms;
 
