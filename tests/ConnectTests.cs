@@ -1,0 +1,157 @@
+using Android;
+using Valrabex.Mobil.Helpers;
+using Valrabex.Mobil.ViewModels;
+using Valrabex.Mobil.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Valrabex.Mobil.Tests
+{
+    public class ConnectTests : DeviceTest
+    {
+        static MainPage UntilStartPageLoaded()
+        {
+            var page = Until(() => Top as MainPage);
+            Until(() => Phone.WebView?.Url == Service.Url + "/Home/Index" && !page.IsLoading);
+            Assert.Contains("<h1>ayse</h1>", Phone.WebView.Html);
+            return page;
+        }
+
+        [Fact]
+        public void WithOneProfileTheLaunchConnects()
+        {
+            Store("Şirket", serviceUrl: Service.Url);
+
+            Launch<Page>();
+
+            UntilStartPageLoaded();
+        }
+
+        [Fact]
+        public void TappingAProfileConnects()
+        {
+            Store("Alfa", serviceUrl: Service.Url);
+            Store("Beta");
+            var list = Launch<ProfilePage>();
+
+            Descendants(list).OfType<ListView>().Single().NotifyRowTapped(0);
+
+            UntilStartPageLoaded();
+        }
+
+        [Fact]
+        public void ConnectOnTheDetailPageConnects()
+        {
+            Store("Alfa", serviceUrl: Service.Url);
+            Store("Beta");
+            Launch<ProfilePage>();
+            TapToolbar(Top, "Ekle");
+            var page = Until(() => Top as ProfileDetailPage);
+            var entries = Descendants(page).OfType<Entry>().ToList();
+            entries[0].Text = "Gamma";
+            entries[1].Text = "ayse";
+            entries[2].Text = "1234";
+            entries[3].Text = Service.Url;
+            Click(page, "Kaydet");
+            UntilSaw("toast (Short): Kaydedildi");
+
+            TapToolbar(page, "Bağlan");
+
+            UntilStartPageLoaded();
+        }
+
+        [Fact]
+        public void AFailedConnectFromTheListOpensTheEditPageWithTheMessage()
+        {
+            Store("Alfa", password: "yanlış", serviceUrl: Service.Url);
+            Store("Beta");
+            var list = Launch<ProfilePage>();
+
+            Descendants(list).OfType<ListView>().Single().NotifyRowTapped(0);
+
+            UntilSaw("alert: Giriş: Kullanıcı Kodu veya Şifre hatalı!");
+            Assert.Equal("Alfa", Until(() => Top as ProfileDetailPage).Title);
+            Until(() => !list.IsLoading);
+        }
+
+        [Fact]
+        public void AFailedConnectOnTheDetailPageShowsTheMessageThere()
+        {
+            Store("Alfa");
+            Store("Beta");
+            Launch<ProfilePage>();
+            TapToolbar(Top, "Ekle");
+            var page = Until(() => Top as ProfileDetailPage);
+            var entries = Descendants(page).OfType<Entry>().ToList();
+            entries[0].Text = "Gamma";
+            entries[1].Text = "ayse";
+            entries[2].Text = "1234";
+            entries[3].Text = Unreachable;
+            Click(page, "Kaydet");
+            UntilSaw("toast (Short): Kaydedildi");
+
+            TapToolbar(page, "Bağlan");
+
+            UntilSaw("alert: Giriş: Servis Adresi hatalı veya servise erişilemiyor!");
+            Until(() => !page.IsLoading);
+            Assert.Same(page, Top);
+        }
+
+        [Fact]
+        public void LeavingTheWebAppStoresTheBadgeAndReloadsTheList()
+        {
+            var profile = Store("Alfa", serviceUrl: Service.Url);
+            Store("Beta");
+            var list = Launch<ProfilePage>();
+            list.Login(profile);
+            var page = UntilStartPageLoaded();
+
+            page.Navigation.PopAsync();
+
+            Until(() => SettingHelper.GetUserProfiles().Single(p => p.ProfileId == profile.ProfileId).Badge == 2);
+            Until(() => ((UserModel[])Descendants(list).OfType<ListView>().Single().ItemsSource).Any(p => p.Badge == 2));
+        }
+
+        [Theory]
+        [InlineData(500, "{}", "Giriş işlemi esnasında hata oluştur! Daha sonra tekrar deneyiniz.")]
+        [InlineData(200, "{\"Success\":false,\"Error\":\"Hesap kilitli.\"}", "Hesap kilitli.")]
+        [InlineData(200, "{\"Success\":true,\"WebVersion\":14,\"StartUrl\":\"x\",\"MainUrl\":\"x\"}", "Erişmeye çalıştığınız servis güncel değil! Lütfen sistem yönetisinden Valrabex uygulamalarını güncellemesini isteyiniz.")]
+        [InlineData(200, "{\"Success\":true,\"StartUrl\":\"x\",\"MainUrl\":\"x\"}", "Erişmeye çalıştığınız servis güncel değil! Lütfen sistem yönetisinden Valrabex uygulamalarını güncellemesini isteyiniz.")]
+        public void LoginFailsWithTheServicesMessage(int status, string json, string message)
+        {
+            var user = new UserModel { UserName = "ayse", Password = "1234", ServiceUrl = Service.Fixture(status, json), ReceiveNotification = true };
+
+            Assert.Equal((null, message), UserHelper.Login(user).Result);
+        }
+
+        [Fact]
+        public void LoginKeepsTheStartIdAndRewritesTheStartUrlOntoTheServiceUrl()
+        {
+            var user = new UserModel { UserName = "ayse", Password = "1234", ServiceUrl = Service.Url };
+            Assert.NotNull(UserHelper.Login(user).Result.user.StartId);
+
+            var fixture = Service.Fixture(200, "{\"Success\":true,\"WebVersion\":15,\"StartUrl\":\"http://inside:8080/app/Home/Index\",\"MainUrl\":\"http://inside:8080/app\",\"AppUrl\":\"http://inside:8080/app\"}");
+            var rewritten = UserHelper.Login(new UserModel { UserName = "ayse", Password = "1234", ServiceUrl = fixture + "/" }).Result.user;
+
+            Assert.Null(rewritten.StartId);
+            Assert.Equal(fixture + "/Home/Index", rewritten.StartUrl);
+            Assert.Equal(fixture, rewritten.ServiceUrl);
+            Assert.Equal("http://inside:8080/app", rewritten.AppUrl);
+        }
+
+        [Fact]
+        public void NotificationCountAndLogoffAnswerFromTheService()
+        {
+            var user = new UserModel { UserName = "ayse", Password = "1234", ServiceUrl = Service.Url, ReceiveNotification = true };
+
+            Assert.Equal(2, UserHelper.GetNotificationCount(user).Result);
+            Assert.Equal(0, UserHelper.GetNotificationCount(new UserModel { UserName = "ayse", ServiceUrl = Service.Url }).Result);
+            Assert.Null(UserHelper.GetNotificationCount(new UserModel { UserName = "ayse", Password = "x", ServiceUrl = Service.Url }).Result);
+            Assert.Null(UserHelper.GetNotificationCount(new UserModel { UserName = "ayse", Password = "1234", ServiceUrl = Unreachable }).Result);
+
+            UserHelper.Login(user).Wait();
+            Assert.True(UserHelper.Logoff(user).Result);
+            Assert.False(UserHelper.Logoff(user).Result);
+        }
+    }
+}
