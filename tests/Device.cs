@@ -18,6 +18,7 @@ namespace Valrabex.Mobil.Tests
         protected DeviceTest()
         {
             Environment.SetEnvironmentVariable("ANDROID_APP_DIR", Directory.CreateTempSubdirectory("phone").FullName);
+            Android.App.NotificationManager.FromContext(Android.App.Application.Context).CancelAll();
             Phone.Kill();
             Phone.Install(typeof(App).Assembly);
         }
