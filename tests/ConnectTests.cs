@@ -17,6 +17,19 @@ namespace Valrabex.Mobil.Tests
             return page;
         }
 
+        static ProfileDetailPage AddProfile(string serviceUrl)
+        {
+            Store("Alfa");
+            Store("Beta");
+            Launch<ProfilePage>();
+            TapToolbar(Top, "Ekle");
+            var page = Until(() => Top as ProfileDetailPage);
+            Fill(page, "Gamma", "ayse", "1234", serviceUrl);
+            Click(page, "Kaydet");
+            UntilSaw("toast (Short): Kaydedildi");
+            return page;
+        }
+
         [Fact]
         public void WithOneProfileTheLaunchConnects()
         {
@@ -42,18 +55,7 @@ namespace Valrabex.Mobil.Tests
         [Fact]
         public void ConnectOnTheDetailPageConnects()
         {
-            Store("Alfa", serviceUrl: Service.Url);
-            Store("Beta");
-            Launch<ProfilePage>();
-            TapToolbar(Top, "Ekle");
-            var page = Until(() => Top as ProfileDetailPage);
-            var entries = Descendants(page).OfType<Entry>().ToList();
-            entries[0].Text = "Gamma";
-            entries[1].Text = "ayse";
-            entries[2].Text = "1234";
-            entries[3].Text = Service.Url;
-            Click(page, "Kaydet");
-            UntilSaw("toast (Short): Kaydedildi");
+            var page = AddProfile(Service.Url);
 
             TapToolbar(page, "Bağlan");
 
@@ -77,18 +79,7 @@ namespace Valrabex.Mobil.Tests
         [Fact]
         public void AFailedConnectOnTheDetailPageShowsTheMessageThere()
         {
-            Store("Alfa");
-            Store("Beta");
-            Launch<ProfilePage>();
-            TapToolbar(Top, "Ekle");
-            var page = Until(() => Top as ProfileDetailPage);
-            var entries = Descendants(page).OfType<Entry>().ToList();
-            entries[0].Text = "Gamma";
-            entries[1].Text = "ayse";
-            entries[2].Text = "1234";
-            entries[3].Text = Unreachable;
-            Click(page, "Kaydet");
-            UntilSaw("toast (Short): Kaydedildi");
+            var page = AddProfile(Unreachable);
 
             TapToolbar(page, "Bağlan");
 

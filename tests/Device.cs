@@ -61,6 +61,13 @@ namespace Valrabex.Mobil.Tests
 
         protected static void TapToolbar(Page page, string text) => ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == text)).Activate();
 
+        // Types the texts into the page's entries, in order.
+        protected static void Fill(Page page, params string[] texts)
+        {
+            foreach (var (entry, text) in Descendants(page).OfType<Entry>().Zip(texts))
+                entry.Text = text;
+        }
+
         protected static void Click(Page page, string text) => ((IButtonController)Descendants(page).OfType<Button>().Single(b => b.Text == text)).SendClicked();
     }
 

@@ -16,8 +16,6 @@ namespace Valrabex.Mobil.Tests
             ((IMenuItemController)cell.ContextActions.Single(m => m.Text == action)).Activate();
         }
 
-        static List<Entry> Entries(Page page) => Descendants(page).OfType<Entry>().ToList();
-
         [Fact]
         public void LaunchListsTheStoredProfilesByNameWithBadgeAndMute()
         {
@@ -43,15 +41,11 @@ namespace Valrabex.Mobil.Tests
             UntilSaw("alert: Hata: Profil bilgilerini eksiksiz girmelisiniz.");
 
             Store("Ofis");
-            var entries = Entries(page);
-            entries[0].Text = "ofis";
-            entries[1].Text = "ayse";
-            entries[2].Text = "1234";
-            entries[3].Text = Service.Url;
+            Fill(page, "ofis", "ayse", "1234", Service.Url);
             Click(page, "Kaydet");
             UntilSaw("alert: Hata: Aynı ada sahip başka bir profil mevcut!");
 
-            entries[0].Text = "Ev";
+            Fill(page, "Ev");
             Click(page, "Kaydet");
             UntilSaw("toast (Short): Kaydedildi");
             var stored = SettingHelper.GetUserProfiles().Single(p => p.ProfileName == "Ev");
@@ -92,7 +86,7 @@ namespace Valrabex.Mobil.Tests
             Act(list, 0, "Düzenle");
             var page = Until(() => Top as ProfileDetailPage);
             Assert.Equal("Alfa", page.Title);
-            Entries(page)[1].Text = "mehmet";
+            Fill(page, "Alfa", "mehmet");
             Click(page, "Kaydet");
 
             UntilSaw("toast (Short): Kaydedildi");

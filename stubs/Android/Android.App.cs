@@ -126,13 +126,7 @@ namespace Android.Content
 
         internal Type Component { get; }
 
-        public ActivityFlags Flags { get; private set; }
-
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
+        public Intent AddFlags(ActivityFlags flags) => this;
 
         public Intent PutExtra(string name, string value)
         {
