@@ -61,7 +61,9 @@ namespace Valrabex.Mobil.Tests
 
             Phone.WebView.Click("callnative?m=Logoff");
 
-            Until(() => Top as ProfilePage);
+            var list = Until(() => Top as ProfilePage);
+            // The badge refresh that MainPage starts on leaving ends with the list reloaded.
+            Until(() => ((UserModel[])Descendants(list).OfType<ListView>().Single().ItemsSource).Single().Badge == 2);
         }
 
         [Fact]
@@ -80,6 +82,8 @@ namespace Valrabex.Mobil.Tests
         {
             var page = Connect();
             page.ActiveUser.Password = "yanlış";
+            // No badge refresh on leaving, so nothing is left running after the test.
+            page.ActiveUser.ReceiveNotification = false;
 
             Phone.WebView.Click("callnative?m=ReLogin");
 
