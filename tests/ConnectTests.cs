@@ -9,10 +9,9 @@ namespace Valrabex.Mobil.Tests
 {
     public class ConnectTests : DeviceTest
     {
-        static MainPage UntilStartPageLoaded()
+        static MainPage UntilAysesStartPage()
         {
-            var page = Until(() => Top as MainPage);
-            Until(() => Phone.WebView?.Url == Service.Url + "/Home/Index" && !page.IsLoading);
+            var page = UntilStartPageLoaded();
             Assert.Contains("<h1>ayse</h1>", Phone.WebView.Html);
             return page;
         }
@@ -37,7 +36,7 @@ namespace Valrabex.Mobil.Tests
 
             Launch<Page>();
 
-            UntilStartPageLoaded();
+            UntilAysesStartPage();
         }
 
         [Fact]
@@ -49,7 +48,7 @@ namespace Valrabex.Mobil.Tests
 
             Descendants(list).OfType<ListView>().Single().NotifyRowTapped(0);
 
-            UntilStartPageLoaded();
+            UntilAysesStartPage();
         }
 
         [Fact]
@@ -59,7 +58,7 @@ namespace Valrabex.Mobil.Tests
 
             TapToolbar(page, "Bağlan");
 
-            UntilStartPageLoaded();
+            UntilAysesStartPage();
         }
 
         [Fact]
@@ -95,7 +94,7 @@ namespace Valrabex.Mobil.Tests
             Store("Beta");
             var list = Launch<ProfilePage>();
             list.Login(profile);
-            var page = UntilStartPageLoaded();
+            var page = UntilAysesStartPage();
 
             page.Navigation.PopAsync();
 

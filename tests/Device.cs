@@ -48,6 +48,14 @@ namespace Valrabex.Mobil.Tests
 
         protected static void UntilSaw(string line) => Until(() => Phone.Lines.Contains(line));
 
+        // MainPage on top, with the start page that the service replacement gave it loaded.
+        protected static Views.MainPage UntilStartPageLoaded()
+        {
+            var page = Until(() => Top as Views.MainPage);
+            Until(() => Phone.WebView?.Url == Service.Url + "/Home/Index" && !page.IsLoading);
+            return page;
+        }
+
         protected static UserModel Store(string name, string userName = "ayse", string password = "1234", string serviceUrl = Unreachable, bool notifications = true, int badge = 0)
         {
             var user = new UserModel { ProfileId = Guid.NewGuid().ToString(), ProfileName = name, UserName = userName, Password = password, ServiceUrl = serviceUrl, ReceiveNotification = notifications, Badge = badge };

@@ -81,8 +81,7 @@ namespace Valrabex.Mobil.Tests
             var alfa = Store("Alfa", userName: "mehmet", password: "abcd", serviceUrl: Service.Url);
             Store("Beta");
             Launch<ProfilePage>().Login(alfa);
-            var page = Until(() => Top as MainPage);
-            Until(() => Phone.WebView?.Url == Service.Url + "/Home/Index" && !page.IsLoading);
+            var page = UntilStartPageLoaded();
             Push(alfa);
 
             Phone.Tap(Shown());

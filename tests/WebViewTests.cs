@@ -12,9 +12,7 @@ namespace Valrabex.Mobil.Tests
         {
             Store("Şirket", serviceUrl: Service.Url);
             Launch<Page>();
-            var page = Until(() => Top as MainPage);
-            Until(() => Phone.WebView?.Url == Service.Url + "/Home/Index" && !page.IsLoading);
-            return page;
+            return UntilStartPageLoaded();
         }
 
         static int StartPagesLoaded() => Phone.Lines.Count(l => l == $"web view loaded: {Service.Url}/Home/Index");
