@@ -57,6 +57,21 @@ namespace Valrabex.Mobil.Tests
         }
 
         [Fact]
+        public void ASaveThatTheStoreRefusesIsShownAsAnError()
+        {
+            Directory.CreateDirectory(Path.Combine(Phone.FilesDir, "accounts.json"));
+            Launch<ProfilePage>();
+            TapToolbar(Top, "Ekle");
+            var page = Until(() => Top as ProfileDetailPage);
+
+            Fill(page, "Ev", "ayse", "1234", Unreachable);
+            Click(page, "Kaydet");
+
+            Until(() => Phone.Lines.Any(l => l.StartsWith("alert: Hata: ")));
+            Assert.DoesNotContain("toast (Short): Kaydedildi", Phone.Lines);
+        }
+
+        [Fact]
         public void SavingWithNotificationsOffSignsOffAndClearsTheBadge()
         {
             var profile = Store("Ev", serviceUrl: Service.Url, badge: 2);

@@ -53,6 +53,17 @@ namespace Valrabex.Mobil.Tests
         }
 
         [Fact]
+        public void AMalformedCommandIsDropped()
+        {
+            Connect();
+
+            Phone.WebView.Click("callnative?m");
+            Phone.WebView.Click("callnative?m=Toast&message=Merhaba");
+
+            UntilSaw("toast (Short): Merhaba");
+        }
+
+        [Fact]
         public void LogoffGoesBackToTheList()
         {
             Connect();

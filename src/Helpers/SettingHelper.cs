@@ -56,7 +56,7 @@ namespace Valrabex.Mobil.Helpers
             account.Properties[NotificationKey] = user.ReceiveNotification.ToString();
             account.Properties[BadgeKey] = user.ReceiveNotification ? user.Badge.ToString() : "0";
 
-            await Task.Run(() => { store.SaveAsync(account, "Valrabex Mobil"); });
+            await Task.Run(() => store.SaveAsync(account, "Valrabex Mobil"));
         }
 
         public static async Task DeleteUserSettings(string profileId)

@@ -3,6 +3,7 @@ using Valrabex.Mobil.Helpers;
 using Valrabex.Mobil.ViewModels;
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -61,14 +62,14 @@ namespace Valrabex.Mobil.Views
             return true;
         }
 
-        private void Web_Navigating(object sender, WebNavigatingEventArgs e)
+        private async void Web_Navigating(object sender, WebNavigatingEventArgs e)
         {
             if (e.Url.Contains("callnative"))
             {
                 e.Cancel = true;
                 try
                 {
-                    NativeAction(e.Url.Split('?')[1]);
+                    await NativeAction(e.Url.Split('?')[1]);
                 }
                 catch (Exception ex)
                 {
@@ -97,7 +98,7 @@ namespace Valrabex.Mobil.Views
             }
         }
 
-        private async void NativeAction(string actionParam)
+        private async Task NativeAction(string actionParam)
         {
             var dictParams = actionParam.Split('&')
                             .ToDictionary(p => Uri.UnescapeDataString(p.Split('=')[0]), p => Uri.UnescapeDataString(p.Split('=')[1]));

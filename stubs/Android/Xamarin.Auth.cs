@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Auth's Account and AccountStore: the device's account store, kept in a file
-// in the app's private folder. Its async calls finish their work before they return.
+// in the app's private folder. Its async calls finish their work before they return; a failure is in
+// the task they return.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,15 +51,22 @@ namespace Xamarin.Auth
 
         static Task Change(string serviceId, Action<List<Account>> change)
         {
-            lock (gate)
+            try
             {
-                var all = Read();
-                if (!all.TryGetValue(serviceId, out var accounts))
-                    all[serviceId] = accounts = new List<Account>();
-                change(accounts);
-                File.WriteAllText(FilePath, JsonSerializer.Serialize(all));
+                lock (gate)
+                {
+                    var all = Read();
+                    if (!all.TryGetValue(serviceId, out var accounts))
+                        all[serviceId] = accounts = new List<Account>();
+                    change(accounts);
+                    File.WriteAllText(FilePath, JsonSerializer.Serialize(all));
+                }
+                return Task.CompletedTask;
             }
-            return Task.CompletedTask;
+            catch (Exception e)
+            {
+                return Task.FromException(e);
+            }
         }
     }
 }
