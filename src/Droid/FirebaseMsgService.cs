@@ -12,7 +12,7 @@ namespace Valrabex.Mobil.Droid
 {
     [Service]
     [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
-    public class FirebaseMsgServiec : FirebaseMessagingService
+    public class FirebaseMsgService : FirebaseMessagingService
     {
         public override void HandleIntent(Intent intent)
         {
