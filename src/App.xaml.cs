@@ -74,7 +74,7 @@ namespace Valrabex.Mobil
             else if (Device.RuntimePlatform == Device.iOS)
             {
                 if (ActivePage is MainPage && (ActivePage as MainPage).ActiveUser.ReceiveNotification)
-                    await UserHelper.UpdateUserBagde((ActivePage as MainPage).ActiveUser);
+                    await UserHelper.UpdateUserBadge((ActivePage as MainPage).ActiveUser);
             }
 
             NotificationHelper.UpdateIconBadge();

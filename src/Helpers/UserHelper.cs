@@ -116,7 +116,7 @@ namespace Valrabex.Mobil.Helpers
             return 0;
         }
 
-        public static async Task UpdateUserBagde(UserModel user)
+        public static async Task UpdateUserBadge(UserModel user)
         {
             if (user.ReceiveNotification)
             {

@@ -48,7 +48,7 @@ namespace Valrabex.Mobil.Views
             base.OnDisappearing();
             if (ActiveUser.ReceiveNotification)
             {
-                await UserHelper.UpdateUserBagde(ActiveUser);
+                await UserHelper.UpdateUserBadge(ActiveUser);
                 if (App.Current.MainPage is ProfilePage)
                 {
                     (App.Current.MainPage as ProfilePage).ReloadProfiles();
