@@ -73,9 +73,8 @@ namespace Valrabex.Mobil.Controls
                         break;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var m = e.Message;
             }
         }
     }

@@ -27,7 +27,7 @@ namespace Valrabex.Mobil.Droid
 
         private async void ShowNotification(RemoteMessage message)
         {
-            var id = (int)(DateTime.Now.Ticks % 2147483647L);
+            var id = (int)(DateTime.Now.Ticks % int.MaxValue);
             var intent = new Intent(this, typeof(SplashActivity));
             intent.AddFlags(ActivityFlags.ClearTop);
             intent.PutExtra("notificationid", message.Data["notificationid"]);

@@ -40,7 +40,7 @@ namespace Valrabex.Mobil.Helpers
                 {
                     if (json["Success"].JsonType == JsonType.Boolean && (bool)json["Success"] == true)
                     {
-                        if (((bool)json.ContainsKey("WebVersion") ? (int)json["WebVersion"] : 12) < AppHelper.MinWebVersion)
+                        if ((json.ContainsKey("WebVersion") ? (int)json["WebVersion"] : 12) < AppHelper.MinWebVersion)
                         {
                             message = "Erişmeye çalıştığınız servis güncel değil! Lütfen sistem yönetisinden Valrabex uygulamalarını güncellemesini isteyiniz.";
                         }

@@ -71,9 +71,8 @@ namespace Valrabex.Mobil.Views
                 {
                     await NativeAction(e.Url.Split('?')[1]);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    var error = ex.Message;
                 }
             }
             else if (!e.Url.StartsWith(ActiveUser.ServiceUrl, StringComparison.InvariantCultureIgnoreCase)
