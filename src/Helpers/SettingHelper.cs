@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.OS;
+using Valrabex.Mobil.ViewModels;
 using Xamarin.Auth;
 using Xamarin.Forms;
 
@@ -16,7 +17,7 @@ namespace Valrabex.Mobil.Helpers
         public const string NotificationKey = "ReceiveNotification";
         public const string BadgeKey = "Badge";
 
-        public static async Task<Valrabex.Mobil.ViewModels.UserModel> GetUserSettings(string profileId)
+        public static async Task<UserModel> GetUserSettings(string profileId)
         {
             var account = (await GetStore().FindAccountsForServiceAsync("Valrabex Mobil")).FirstOrDefault(a => a.Username == profileId);
 
@@ -28,12 +29,12 @@ namespace Valrabex.Mobil.Helpers
             return ParseUser(account);
         }
 
-        public static Valrabex.Mobil.ViewModels.UserModel[] GetUserProfiles()
+        public static UserModel[] GetUserProfiles()
         {
             return GetStore().FindAccountsForService("Valrabex Mobil").Select(a => ParseUser(a)).ToArray();
         }
 
-        public static async Task SaveUserSettings(Valrabex.Mobil.ViewModels.UserModel user)
+        public static async Task SaveUserSettings(UserModel user)
         {
             var store = GetStore();
             var accounts = await store.FindAccountsForServiceAsync("Valrabex Mobil");
@@ -94,9 +95,9 @@ namespace Valrabex.Mobil.Helpers
             await GetStore().SaveAsync(account, "Valrabex Mobil_Device");
         }
 
-        private static Valrabex.Mobil.ViewModels.UserModel ParseUser(Account account)
+        private static UserModel ParseUser(Account account)
         {
-            var user = new Valrabex.Mobil.ViewModels.UserModel();
+            var user = new UserModel();
 
             if (account.Properties.ContainsKey(ProfileNameKey))
             {
